@@ -61,7 +61,7 @@ public abstract class DimensionalWarpingCard : CustomCard
 
     protected override GameObject GetCardArt()
     {
-        return CardArtTemplates.Get(Vertical ? CardArtScene.VerticalWarp : CardArtScene.HorizontalWarp);
+        return CardArtTemplates.Get(Vertical ? CardArtScene.Vertical : CardArtScene.Horizontal);
     }
 
     public override void SetupCard(CardInfo info, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers stats, Block block)

@@ -209,8 +209,8 @@ namespace TelvaTro {
             Arch(m,.55f,.33f,.27f,.95f,.09f,new Color(.23f,.14f,.3f));Quad(m,.55f,-.1f,.45f,.87f,Ink);
             Character(m,new Vector2(.55f,-.12f),.115f,Purple,FaceMood.Curious,new Vector2(-1,0),3f,Mathf.Sin(t*Cycle*18),0,Mathf.PI,t);
             Arch(m,-.18f,.2f,.58f,1.2f,.12f,Lilac);Quad(m,-.18f,-.33f,.83f,1.05f,Ink);
-            float crossing=Ease(local/4.5f),x=second?Mathf.Lerp(-.5f,.1f,crossing):Mathf.Lerp(-.08f,.52f,crossing);
-            Character(m,new Vector2(x,-.38f+.03f*Mathf.Sin(t*Cycle*8)),second?.33f:.21f,Purple,FaceMood.Curious,new Vector2(second?1:-1,.1f),second?.1f:3.1f,Mathf.Sin(t*Cycle*18),0,second?-.1f:.08f,t);
+            float crossing=Ease(local/4.5f),walkerX=second?Mathf.Lerp(-.5f,.1f,crossing):Mathf.Lerp(-.08f,.52f,crossing);
+            Character(m,new Vector2(walkerX,-.38f+.03f*Mathf.Sin(t*Cycle*8)),second?.33f:.21f,Purple,FaceMood.Curious,new Vector2(second?1:-1,.1f),second?.1f:3.1f,Mathf.Sin(t*Cycle*18),0,second?-.1f:.08f,t);
             Quad(m,.9f,-.15f,.32f,2.3f,new Color(.29f,.16f,.35f));Segment(m,.73f,-1,.73f,1,.024f,Lilac);
             // The times 0, 6 and 12 match this scene's 12 s Duration. They must change if that
             // Duration changes.

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using HarmonyLib;
+using UnityEngine;
+using Xunit;
+
+// Patches are global to the process, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TelvaTro.Tests;
+
+/// <summary>
+/// Loads the plug-in once for the whole run, as the example does, beside the main camera whose
+/// view is the play area: 71.1 by 40 around the origin.
+/// </summary>
+internal static class Host
+{
+    static Host()
+    {
+        new GameObject("Main camera", typeof(Camera), typeof(MainCam)).GetComponent<Camera>().orthographicSize = 20f;
+        new GameObject("Mod loader").AddComponent<Plugin>();
+        Engine.RunFrame();
+    }
+
+    internal static CardInfo[] Deck => CardChoice.instance.cards;
+
+    internal static CardInfo Card(string title) => Deck.Single(c => c.cardName == title);
+
+    internal static void Frames(int count, float step = 0.02f)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            Engine.RunFrame(step);
+        }
+    }
+
+    internal static Vector2 Velocity(Player player) => AccessTools.FieldRefAccess<PlayerVelocity, Vector2>("velocity")(player.data.playerVel);
+
+    internal static void SetVelocity(Player player, Vector2 velocity) => AccessTools.FieldRefAccess<PlayerVelocity, Vector2>("velocity")(player.data.playerVel) = velocity;
+}
+
+/// <summary>
+/// The players of one test, spawned and given their cards through the game's pick; all are
+/// destroyed when the test ends.
+/// </summary>
+internal sealed class Match : IDisposable
+{
+    private readonly List<GameObject> objects = new List<GameObject>();
+
+    internal Player Spawn(int team, Vector2 position, params string[] cards)
+    {
+        Player player = PlayerManager.instance.SpawnPlayer(team, position);
+        objects.Add(player.gameObject);
+        Host.Frames(1);
+        foreach (string card in cards)
+        {
+            CardChoice.instance.Pick(player, Host.Card(card));
+        }
+        return player;
+    }
+
+    internal GameObject Wall(Vector2 center, Vector2 size)
+    {
+        GameObject wall = new GameObject("Wall", typeof(Collider2D));
+        wall.transform.position = center;
+        wall.GetComponent<Collider2D>().size = size;
+        objects.Add(wall);
+        return wall;
+    }
+
+    public void Dispose()
+    {
+        objects.ForEach(UnityEngine.Object.Destroy);
+    }
+}
