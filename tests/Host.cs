@@ -48,15 +48,27 @@ internal sealed class Match : IDisposable
 {
     private readonly List<GameObject> objects = new List<GameObject>();
 
-    internal Player Spawn(int team, Vector2 position, params string[] cards)
+    /// <summary>
+    /// A player that has not had its first frame yet.
+    /// </summary>
+    internal Player Newcomer(int team, Vector2 position)
     {
         Player player = PlayerManager.instance.SpawnPlayer(team, position);
         objects.Add(player.gameObject);
-        Host.Frames(1);
+        return player;
+    }
+
+    /// <summary>
+    /// A player given the cards, after its first frame.
+    /// </summary>
+    internal Player Spawn(int team, Vector2 position, params string[] cards)
+    {
+        Player player = Newcomer(team, position);
         foreach (string card in cards)
         {
             CardChoice.instance.Pick(player, Host.Card(card));
         }
+        Host.Frames(1);
         return player;
     }
 
