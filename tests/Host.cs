@@ -35,6 +35,41 @@ internal static class Host
         }
     }
 
+    /// <summary>
+    /// Runs frames until done, failing after the limit.
+    /// </summary>
+    internal static void Until(Func<bool> done, int limit = 500)
+    {
+        for (int frame = 0; !done(); frame++)
+        {
+            Assert.True(frame < limit, "still waiting after " + limit + " frames");
+            Engine.RunFrame(0.02f);
+        }
+    }
+
+    /// <summary>
+    /// A point in the void below the play area.
+    /// </summary>
+    internal static readonly Vector2 Floor = new Vector2(0f, -20.5f);
+
+    /// <summary>
+    /// Puts the player at a point and runs the frame in which the game looks at the edge.
+    /// </summary>
+    internal static void Touch(Player player, Vector2 at)
+    {
+        player.transform.position = at;
+        Frames(1);
+    }
+
+    /// <summary>
+    /// Puts the player at a point, standing still.
+    /// </summary>
+    internal static void Rest(Player player, Vector2 at)
+    {
+        player.transform.position = at;
+        SetVelocity(player, Vector2.zero);
+    }
+
     internal static Vector2 Velocity(Player player) => AccessTools.FieldRefAccess<PlayerVelocity, Vector2>("velocity")(player.data.playerVel);
 
     internal static void SetVelocity(Player player, Vector2 velocity) => AccessTools.FieldRefAccess<PlayerVelocity, Vector2>("velocity")(player.data.playerVel) = velocity;
@@ -79,6 +114,13 @@ internal sealed class Match : IDisposable
         wall.GetComponent<Collider2D>().size = size;
         objects.Add(wall);
         return wall;
+    }
+
+    internal GameObject Fire(Player shooter, Vector2 direction, bool useAmmo = true)
+    {
+        GameObject bullet = shooter.GetComponent<Gun>().Fire(direction, useAmmo);
+        objects.Add(bullet);
+        return bullet;
     }
 
     public void Dispose()

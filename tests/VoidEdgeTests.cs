@@ -10,23 +10,12 @@ namespace TelvaTro.Tests;
 /// </summary>
 public class VoidEdgeTests
 {
-    private static readonly Vector2 Floor = new Vector2(0f, -20.5f);
+    private static readonly Vector2 Floor = Host.Floor;
     private static readonly Vector2 RightWall = new Vector2(36f, 0f);
 
-    /// <summary>
-    /// Puts the player at a point and runs the frame in which the game looks at the edge.
-    /// </summary>
-    private static void Touch(Player player, Vector2 at)
-    {
-        player.transform.position = at;
-        Host.Frames(1);
-    }
+    private static void Touch(Player player, Vector2 at) => Host.Touch(player, at);
 
-    private static void Rest(Player player)
-    {
-        player.transform.position = Vector2.zero;
-        Host.SetVelocity(player, Vector2.zero);
-    }
+    private static void Rest(Player player) => Host.Rest(player, Vector2.zero);
 
     [Fact]
     public void VoidDamageScalesWithTheCardsHeldAndSparesKingsAndBoostedJumpers()
