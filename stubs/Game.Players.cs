@@ -279,11 +279,12 @@ public class PlayerCollision : MonoBehaviour
     /// The layers the player collides with.
     /// </summary>
     public LayerMask mask = -1;
-    public int wallIgnoreFrames;
 
+    /// <summary>
+    /// Lets the body pass through walls for a few frames; the stand-in's bodies do not collide.
+    /// </summary>
     public void IgnoreWallForFrames(int frames)
     {
-        wallIgnoreFrames = frames;
     }
 }
 

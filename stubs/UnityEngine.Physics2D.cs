@@ -6,14 +6,13 @@ using System.Linq;
 namespace UnityEngine;
 
 /// <summary>
-/// A box collider: size around the object's position, moved by offset.
+/// A box collider: size around the object's position.
 /// </summary>
 public class Collider2D : Behaviour
 {
-    public Vector2 offset;
     public Vector2 size = Vector2.one;
     public bool isTrigger;
-    public Bounds bounds => new Bounds(transform.position + (Vector3)offset, size);
+    public Bounds bounds => new Bounds(transform.position, size);
 }
 
 public struct LayerMask

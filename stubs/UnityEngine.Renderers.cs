@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's renderers and textures (UnityEngine). Nothing is drawn: they keep what they are given.
+// Stand-in for the Unity engine's renderers and textures (UnityEngine). Nothing is drawn.
 namespace UnityEngine;
 
 public class Renderer : Behaviour
@@ -25,41 +25,28 @@ public sealed class TrailRenderer : Renderer
 
 public sealed class Sprite : Object
 {
-    public Texture2D texture { get; private set; }
-    public Rect rect { get; private set; }
-    public Vector2 pivot { get; private set; }
-    public float pixelsPerUnit { get; private set; }
-
     public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
     {
-        return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
+        return new Sprite { name = texture.name };
     }
 }
 
+/// <summary>
+/// A texture's pixels go to the graphics card, which the stand-in has not.
+/// </summary>
 public sealed class Texture2D : Object
 {
-    private Color[] pixels;
-
     public Texture2D(int width, int height, TextureFormat format, bool mipChain)
     {
-        this.width = width;
-        this.height = height;
-        pixels = new Color[width * height];
     }
 
-    public int width { get; }
-    public int height { get; }
     public FilterMode filterMode;
     public TextureWrapMode wrapMode;
 
     public void SetPixels(Color[] colors)
     {
-        pixels = (Color[])colors.Clone();
     }
 
-    /// <summary>
-    /// Uploads the pixels to the graphics card, which the stand-in has not.
-    /// </summary>
     public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
     {
     }

@@ -4,13 +4,12 @@ using System.Collections.Generic;
 namespace UnityEngine.UI;
 
 /// <summary>
-/// The mesh a graphic fills: vertices with colour and uv, and triangles as index triples.
+/// The mesh a graphic fills: vertices with colour, and triangles as index triples.
 /// </summary>
 public sealed class VertexHelper
 {
     public readonly List<Vector3> positions = new List<Vector3>();
     public readonly List<Color> colors = new List<Color>();
-    public readonly List<Vector2> uvs = new List<Vector2>();
     public readonly List<int> indices = new List<int>();
     public int currentVertCount => positions.Count;
 
@@ -18,7 +17,6 @@ public sealed class VertexHelper
     {
         positions.Clear();
         colors.Clear();
-        uvs.Clear();
         indices.Clear();
     }
 
@@ -26,7 +24,6 @@ public sealed class VertexHelper
     {
         positions.Add(position);
         colors.Add(color);
-        uvs.Add(uv0);
     }
 
     public void AddTriangle(int idx0, int idx1, int idx2)
