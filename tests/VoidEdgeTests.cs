@@ -10,12 +10,7 @@ namespace TelvaTro.Tests;
 /// </summary>
 public class VoidEdgeTests
 {
-    private static readonly Vector2 Floor = Host.Floor;
     private static readonly Vector2 RightWall = new Vector2(36f, 0f);
-
-    private static void Touch(Player player, Vector2 at) => Host.Touch(player, at);
-
-    private static void Rest(Player player) => Host.Rest(player, Vector2.zero);
 
     [Fact]
     public void VoidDamageScalesWithTheCardsHeldAndSparesKingsAndBoostedJumpers()
@@ -31,14 +26,14 @@ public class VoidEdgeTests
         {
             Player player = match.Spawn(0, Vector2.zero, cards);
             float health = player.data.health;
-            Touch(player, Floor);
+            Host.Touch(player, Host.Floor);
             Assert.Equal(health - damage, player.data.health, 3);
             Assert.Equal(new Vector2(0f, 20f), Host.Velocity(player));
         }
 
         Player jumper = match.Spawn(0, Vector2.zero, "Void Jumper");
         jumper.GetComponent<VoidAbilityController>().State.TryActivateJump();
-        Touch(jumper, Floor);
+        Host.Touch(jumper, Host.Floor);
         Assert.Equal(90f, jumper.data.health);
         Assert.Equal(new Vector2(0f, 20f), Host.Velocity(jumper));
     }
@@ -51,35 +46,35 @@ public class VoidEdgeTests
         VoidAbilityState state = jumper.GetComponent<VoidAbilityController>().State;
         PlayerJump jump = jumper.GetComponent<PlayerJump>();
         jumper.data.block.TryBlock();
-        Touch(jumper, new Vector2(0f, 20.5f));
+        Host.Touch(jumper, new Vector2(0f, 20.5f));
         Assert.Equal((3f, 5f), (state.JumpBoostRemaining, state.JumpCooldown));
 
-        Rest(jumper);
+        Host.Rest(jumper, Vector2.zero);
         jumper.data.isGrounded = false;
         jumper.data.currentJumps = 0;
         jump.Jump();
         Assert.Equal(PlayerJump.JumpSpeed * Mathf.Sqrt(1.2f), Host.Velocity(jumper).y, 4);
-        Rest(jumper);
+        Host.Rest(jumper, Vector2.zero);
         jump.Jump();
         Assert.Equal(Vector2.zero, Host.Velocity(jumper));
 
         Host.Frames(25);
-        Touch(jumper, Floor);
+        Host.Touch(jumper, Host.Floor);
         Assert.Equal(90f, jumper.data.health);
-        Rest(jumper);
+        Host.Rest(jumper, Vector2.zero);
         jumper.data.block.ResetCD(false);
         jumper.data.block.TryBlock();
-        Touch(jumper, Floor);
+        Host.Touch(jumper, Host.Floor);
         Assert.InRange(state.JumpBoostRemaining, 2.4f, 2.5f);
 
-        Rest(jumper);
+        Host.Rest(jumper, Vector2.zero);
         Host.Frames(150);
         Assert.Equal(0f, state.JumpBoostRemaining);
-        Rest(jumper);
+        Host.Rest(jumper, Vector2.zero);
         jumper.data.currentJumps = 1;
         jump.Jump();
         Assert.Equal(PlayerJump.JumpSpeed, Host.Velocity(jumper).y, 4);
-        Touch(jumper, Floor);
+        Host.Touch(jumper, Host.Floor);
         Assert.Equal(70f, jumper.data.health, 3);
     }
 
@@ -92,7 +87,7 @@ public class VoidEdgeTests
         PlayerJump jump = jumper.GetComponent<PlayerJump>();
         void Airborne()
         {
-            Rest(jumper);
+            Host.Rest(jumper, Vector2.zero);
             jumper.data.isGrounded = false;
             jumper.data.currentJumps = 0;
             jumper.data.sinceJump = 1f;
@@ -133,12 +128,12 @@ public class VoidEdgeTests
         Block block = dasher.data.block;
         block.TryBlock();
         Assert.Equal(4.5f, block.counter);
-        Touch(dasher, RightWall);
+        Host.Touch(dasher, RightWall);
         Assert.Equal(0f, block.counter);
         Assert.Equal(new Vector2(-37.5f, 0f), Host.Velocity(dasher));
         Assert.Equal((250f, 250f), (dasher.data.maxHealth, dasher.data.health));
 
-        Rest(dasher);
+        Host.Rest(dasher, Vector2.zero);
         dasher.data.input.direction = new Vector3(1f, 0f, 0f);
         Host.Frames(1);
         Assert.Equal(1.3f * PlayerMovement.Acceleration * 0.02f, Host.Velocity(dasher).x, 4);
@@ -149,14 +144,14 @@ public class VoidEdgeTests
         Host.Frames(10);
         Assert.Equal((100f, 100f), (dasher.data.maxHealth, dasher.data.health));
 
-        Rest(dasher);
+        Host.Rest(dasher, Vector2.zero);
         block.TryBlock();
-        Touch(dasher, RightWall);
+        Host.Touch(dasher, RightWall);
         Assert.Equal(new Vector2(-25f, 0f), Host.Velocity(dasher));
         Assert.Equal(100f, dasher.data.maxHealth);
 
         Host.Frames(30);
-        Rest(dasher);
+        Host.Rest(dasher, Vector2.zero);
         dasher.data.input.direction = new Vector3(1f, 0f, 0f);
         Host.Frames(1);
         Assert.Equal(PlayerMovement.Acceleration * 0.02f, Host.Velocity(dasher).x, 4);
@@ -181,24 +176,24 @@ public class VoidEdgeTests
         using Match match = new Match();
         Player leaper = match.Spawn(0, Vector2.zero, "Void Leaper");
         Host.SetVelocity(leaper, new Vector2(-5f, 3f));
-        Touch(leaper, new Vector2(-36f, 5f));
+        Host.Touch(leaper, new Vector2(-36f, 5f));
         Assert.Equal(34.9056f, leaper.transform.position.x, 3);
         Assert.Equal(5.06f, leaper.transform.position.y, 3);
         Assert.Equal(new Vector2(-5f, 3f), Host.Velocity(leaper));
         Assert.Equal(100f, leaper.data.health);
 
-        Rest(leaper);
-        Touch(leaper, new Vector2(-36f, 5f));
+        Host.Rest(leaper, Vector2.zero);
+        Host.Touch(leaper, new Vector2(-36f, 5f));
         Assert.Equal(-36f, leaper.transform.position.x);
         Assert.Equal(80f, leaper.data.health);
 
-        Rest(leaper);
+        Host.Rest(leaper, Vector2.zero);
         Host.Frames(99, 0.1f);
-        Touch(leaper, new Vector2(-36f, 5f));
+        Host.Touch(leaper, new Vector2(-36f, 5f));
         Assert.Equal(60f, leaper.data.health);
-        Rest(leaper);
+        Host.Rest(leaper, Vector2.zero);
         Host.Frames(1, 0.1f);
-        Touch(leaper, new Vector2(-36f, 5f));
+        Host.Touch(leaper, new Vector2(-36f, 5f));
         Assert.Equal(34.9056f, leaper.transform.position.x, 3);
         Assert.Equal(60f, leaper.data.health);
     }
@@ -214,7 +209,7 @@ public class VoidEdgeTests
 
         king.data.input.direction = new Vector3(0f, -1f, 0f);
         Host.SetVelocity(king, new Vector2(0f, -10f));
-        Touch(king, new Vector2(40f, -20.5f));
+        Host.Touch(king, new Vector2(40f, -20.5f));
         Assert.Equal(34.9056f, king.transform.position.x, 3);
         Assert.Equal(19.35f, king.transform.position.y, 3);
         Assert.Equal(new Vector2(0f, -10f), Host.Velocity(king));
@@ -222,21 +217,21 @@ public class VoidEdgeTests
 
         king.data.input.direction = Vector3.zero;
         Host.Frames(1);
-        Touch(king, Floor);
+        Host.Touch(king, Host.Floor);
         Assert.Equal(new Vector2(0f, 10f), Host.Velocity(king));
         Assert.Equal(1, status.King.Touches);
         Host.Frames(1);
         Assert.Equal(1, status.King.Touches);
-        Rest(king);
+        Host.Rest(king, Vector2.zero);
         Host.Frames(1);
-        Touch(king, Floor);
+        Host.Touch(king, Host.Floor);
         Assert.Equal(2, status.King.Touches);
         Assert.Equal(80f, king.data.health);
 
-        Rest(king);
+        Host.Rest(king, Vector2.zero);
         Host.Frames(1);
         king.data.block.TryBlock();
-        Touch(king, RightWall);
+        Host.Touch(king, RightWall);
         Assert.Equal(0f, king.data.block.counter);
         Assert.Equal(new Vector2(-32.5f, 0f), Host.Velocity(king));
 
