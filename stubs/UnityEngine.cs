@@ -126,12 +126,7 @@ namespace UnityEngine
             }
             foreach (Component component in components.ToArray())
             {
-                if (component is Behaviour && activeInHierarchy)
-                {
-                    Engine.Send(component, "OnDisable");
-                }
-                Engine.Send(component, "OnDestroy");
-                component.destroyed = true;
+                component.OnDestroyed();
             }
             transform.SetParent(null, false);
             Live.Remove(this);
