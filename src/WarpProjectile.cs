@@ -122,6 +122,9 @@ namespace TelvaTro
             WarpProjectile projectile = __instance.GetComponentInParent<WarpProjectile>();
             if (projectile == null || !projectile.HasWarps)
                 return true;
+            // A hit with a transform is a wall or object and bounces as usual.
+            if (hit != null && hit.transform != null)
+                return true;
             // A hit with no transform is treated as a screen edge; its normal picks the axis whose
             // crossings decide whether to reflect.
             if (hit != null && hit.transform == null)

@@ -54,14 +54,17 @@ public class BulletTests
     }
 
     [Fact]
-    public void AWarpingBulletKeepsItsBouncesOnWallsAndOnTheEdgesItCanWarpThrough()
+    public void AWarpingBulletBouncesOffWallsAndKeepsItsBouncesOnTheEdgesItCanWarpThrough()
     {
         using Match match = new Match();
         Player shooter = match.Spawn(0, Vector2.zero, "Dimensional Vertical Warping");
-        RayHitReflect reflect = match.Fire(shooter, new Vector2(1f, 0f)).GetComponent<RayHitReflect>();
-        reflect.reflects = 1;
-        GameObject wall = match.Wall(new Vector2(5f, 0f), new Vector2(1f, 4f));
-        Assert.Equal(HasToReturn.canContinue, reflect.DoHitEffect(new HitInfo { transform = wall.transform, normal = new Vector2(-1f, 0f) }));
+        shooter.GetComponent<Gun>().reflects = 2;
+        match.Wall(new Vector2(5f, 0f), new Vector2(1f, 4f));
+        GameObject bullet = match.Fire(shooter, new Vector2(1f, 0f));
+        RayHitReflect reflect = bullet.GetComponent<RayHitReflect>();
+        Host.Until(() => bullet == null || bullet.GetComponent<MoveTransform>().velocity.x < 0f);
+        Assert.True(bullet != null);
+        Assert.Equal(1, reflect.reflects);
         Assert.Equal(HasToReturn.canContinue, reflect.DoHitEffect(new HitInfo { normal = new Vector2(0f, -1f) }));
         Assert.Equal(1, reflect.reflects);
         Assert.Equal(HasToReturn.hasToReturn, reflect.DoHitEffect(new HitInfo { normal = new Vector2(-1f, 0f) }));
