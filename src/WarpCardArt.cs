@@ -171,8 +171,8 @@ namespace TelvaTro {
         private void BlueSlash(VertexHelper m,float t) {
             Base(m,new Color(.025f,.07f,.23f));
             for(int row=-3;row<=4;row++)for(int col=-3;col<=3;col++){float x=col*.38f+row%2*.19f,y=row*.41f;Disc(m,x,y,.17f,.27f,(row+col)%2==0?new Color(.05f,.15f,.44f):new Color(.04f,.12f,.35f));}
-            // Streaks cross their span twice per loop over a span of 4 units (-2 to 2), so
-            // they wrap unseen off the frame.
+            // Streaks cross a span of 4 units (-2 to 2) twice per loop, so they wrap unseen off
+            // the frame.
             for(int i=0;i<9;i++){float pos=Frac(i*.17f-t/Duration*2)*4-2f,y=-1.2f+i*.27f;Polygon(m,new[]{new Vector2(pos-.8f,y-.12f),new Vector2(pos+.65f,y+.28f),new Vector2(pos+.75f,y+.34f),new Vector2(pos-.7f,y-.03f)},i%2==0?new Color(.06f,.23f,.62f):new Color(.08f,.3f,.75f));}
             Segment(m,.96f,-1,.96f,1,.014f,Mint);
             bool swing=t>=1.6f&&t<2.95f;

@@ -127,7 +127,7 @@ namespace TelvaTro
                 return true;
             // A hit with no transform is treated as a screen edge; its normal picks the axis whose
             // crossings decide whether to reflect.
-            if (hit != null && hit.transform == null)
+            if (hit != null)
             {
                 int reserved = Mathf.Abs(hit.normal.x) > Mathf.Abs(hit.normal.y)
                     ? projectile.HorizontalRemaining
