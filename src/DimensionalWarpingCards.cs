@@ -1,4 +1,3 @@
-using System;
 using UnboundLib.Cards;
 using UnityEngine;
 

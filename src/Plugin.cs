@@ -1,4 +1,3 @@
-using System;
 using BepInEx;
 using HarmonyLib;
 using Photon.Pun;

@@ -1,14 +1,8 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection.Emit;
-using BepInEx;
 using HarmonyLib;
 using Photon.Pun;
-using UnboundLib;
-using UnboundLib.Cards;
-using UnboundLib.GameModes;
 using UnityEngine;
 
 namespace TelvaTro;

@@ -1,14 +1,5 @@
-using System.Linq;
-using BepInEx;
-using BepInEx.Configuration;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.SceneManagement;
-using UnityEngine.Rendering;
-using UnboundLib;
-using UnboundLib.Cards;
-using HarmonyLib;
-using Photon.Pun;
 
 namespace TelvaTro {
     /// <summary>

@@ -67,13 +67,3 @@ namespace BepInEx
         public string DependencyGUID { get; }
     }
 }
-
-namespace BepInEx.Configuration
-{
-    /// <summary>
-    /// Holds the namespace that WarpCardArt.cs imports; the mod uses nothing from it.
-    /// </summary>
-    internal static class ConfigurationNamespace
-    {
-    }
-}

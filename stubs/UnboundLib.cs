@@ -49,13 +49,3 @@ namespace UnboundLib.Cards
         }
     }
 }
-
-namespace UnboundLib.GameModes
-{
-    /// <summary>
-    /// Holds the namespace that TallaZo.cs and WarpCardArt.cs import; the mod uses nothing from it.
-    /// </summary>
-    internal static class GameModesNamespace
-    {
-    }
-}

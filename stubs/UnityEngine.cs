@@ -464,13 +464,3 @@ namespace UnityEngine.SceneManagement
         public bool IsValid() => valid;
     }
 }
-
-namespace UnityEngine.Rendering
-{
-    /// <summary>
-    /// Holds the namespace that WarpCardArt.cs imports; the mod uses nothing from it.
-    /// </summary>
-    internal static class RenderingNamespace
-    {
-    }
-}
