@@ -351,16 +351,16 @@ public sealed class VoidWorldStatus : MonoBehaviour {
         data = GetComponent<CharacterData>();
         rpc = GetComponent<ChildRPC>();
         if (rpc == null) return;
-        rpc.childRPCsInt[TouchEvent] = new Action<int>(ReceiveTouch);
-        rpc.childRPCsVector2Vector2IntInt[LeapEvent] = new Action<Vector2, Vector2, int, int>(ReceiveLeap);
-        rpc.childRPCsVector2Vector2IntInt[KingWarpEvent] = new Action<Vector2, Vector2, int, int>(ReceiveKingWarp);
-        rpc.childRPCsInt[KingChargeEvent] = new Action<int>(ReceiveKingCharge);
-        rpc.childRPCs[KingBlockEvent] = new Action(ReceiveKingBlock);
+        rpc.childRPCsInt[TouchEvent] = ReceiveTouch;
+        rpc.childRPCsVector2Vector2IntInt[LeapEvent] = ReceiveLeap;
+        rpc.childRPCsVector2Vector2IntInt[KingWarpEvent] = ReceiveKingWarp;
+        rpc.childRPCsInt[KingChargeEvent] = ReceiveKingCharge;
+        rpc.childRPCs[KingBlockEvent] = ReceiveKingBlock;
         // The same payload shape carries both kinds of damage. The event name alone carries the
         // hunter flag.
         rpc.childRPCsVector2Vector2IntInt[DamageEvent] = (p, v, i, s) => ReceiveDamage(p, v, i, s, true);
         rpc.childRPCsVector2Vector2IntInt[WeakDamageEvent] = (p, v, i, s) => ReceiveDamage(p, v, i, s, false);
-        rpc.childRPCsVector2Vector2IntInt[MagnetEvent] = new Action<Vector2, Vector2, int, int>(ReceiveMagnet);
+        rpc.childRPCsVector2Vector2IntInt[MagnetEvent] = ReceiveMagnet;
     }
 
     /// <summary>

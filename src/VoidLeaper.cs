@@ -1,3 +1,4 @@
+using System.Linq;
 using HarmonyLib;
 using UnityEngine;
 using UnboundLib.Cards;
@@ -45,7 +46,7 @@ namespace TelvaTro {
 		}
 	}
 
-	[HarmonyLib.HarmonyPatch(typeof(ApplyCardStats), "CopyGunStats")]
+	[HarmonyPatch(typeof(ApplyCardStats), "CopyGunStats")]
 	static class ClampLeaperBounceCost {
 		/// <summary>
 		/// A Leaper copy may push bounces below zero, so the copied count is held at zero or more.
@@ -63,13 +64,12 @@ namespace TelvaTro {
 		internal static bool Taken {
 			get {
 				if (PlayerManager.instance == null) return false;
-				return System.Linq.Enumerable.Any(PlayerManager.instance.players,
-						p => CardStacks.Count<VoidKing>(p) > 0);
+				return PlayerManager.instance.players.Any(p => CardStacks.Count<VoidKing>(p) > 0);
 			}
 		}
 	}
 
-	[HarmonyLib.HarmonyPatch(typeof(CardChoice), "GetRanomCard")]
+	[HarmonyPatch(typeof(CardChoice), "GetRanomCard")]
 	static class ExcludeTakenKing {
 		/// <summary>
 		/// While the king is owned it is filtered from the pool for one draw; __state keeps the
@@ -79,15 +79,14 @@ namespace TelvaTro {
 			__state = null;
 			if (!KingOwnership.Taken) return;
 			__state = __instance.cards;
-			__instance.cards = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(__state,
-					c => c != null && c.GetComponent<VoidKing>() == null));
+			__instance.cards = __state.Where(c => c != null && c.GetComponent<VoidKing>() == null).ToArray();
 		}
 		static void Finalizer(CardChoice __instance, CardInfo[] __state) {
 			if (__state != null) __instance.cards = __state;
 		}
 	}
 
-	[HarmonyLib.HarmonyPatch(typeof(ApplyCardStats), "ApplyStats")]
+	[HarmonyPatch(typeof(ApplyCardStats), "ApplyStats")]
 	static class PreventSecondKingGrant {
 		/// <summary>
 		/// Skipping ApplyStats keeps a second player from receiving the king.
@@ -97,7 +96,7 @@ namespace TelvaTro {
 		}
 	}
 
-	[HarmonyLib.HarmonyPatch(typeof(CardBarHandler), "AddCard")]
+	[HarmonyPatch(typeof(CardBarHandler), "AddCard")]
 	static class HideRejectedKingGrant {
 		/// <summary>
 		/// The card bar entry is dropped when the target player holds no king, so a grant refused
@@ -382,7 +381,7 @@ namespace TelvaTro {
 
 	}
 
-	[HarmonyLib.HarmonyPatch(typeof(OutOfBoundsHandler), "LateUpdate")]
+	[HarmonyPatch(typeof(OutOfBoundsHandler), "LateUpdate")]
 	static class LeapBeforeVoidResponse {
 		static readonly AccessTools.FieldRef<OutOfBoundsHandler, CharacterData> Data =
 				AccessTools.FieldRefAccess<OutOfBoundsHandler, CharacterData>("data");
@@ -393,7 +392,7 @@ namespace TelvaTro {
 		/// Runs before other prefixes so a leap can cancel the edge response before anything else
 		/// reacts.
 		/// </summary>
-		[HarmonyLib.HarmonyPriority(HarmonyLib.Priority.First)]
+		[HarmonyPriority(Priority.First)]
 		static bool Prefix(OutOfBoundsHandler __instance) {
 			var data = Data(__instance);
 			// Only the owning client of a live, simulated player handles leaps; all other cases
