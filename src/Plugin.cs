@@ -75,8 +75,8 @@ namespace TelvaTro
             {
                 return;
             }
-            rpc.childRPCsInt["TelvaTro_VoidJump"] = ReceiveJump;
-            rpc.childRPCsInt["TelvaTro_VoidDash"] = ReceiveDash;
+            rpc.childRPCsInt[JumpEvent] = ReceiveJump;
+            rpc.childRPCsInt[DashEvent] = ReceiveDash;
         }
 
         private const string JumpEvent = "TelvaTro_VoidJump";
