@@ -4,7 +4,10 @@ using UnityEngine.UI;
 
 namespace TelvaTro;
 
-// Give every art object an ordinary RectTransform and make the mod own a private stretch frame.
+/// <summary>
+/// Builds each scene's art template: a masked frame that stretches to its parent, holding the
+/// animated illustration.
+/// </summary>
 internal static class CardArtTemplates
 {
     /// <summary>

@@ -37,7 +37,9 @@ namespace TelvaTro
         }
     }
 
-    // Reusable per-player timers.
+    /// <summary>
+    /// Runs a player's void jump and void dash: their events, timers and temporary health.
+    /// </summary>
     public sealed class VoidAbilityController : MonoBehaviour
     {
         /// <summary>
@@ -346,7 +348,6 @@ namespace TelvaTro
         }
     }
 
-    // Round-scoped reset hook required by new per-player ability timers.
     [HarmonyPatch(typeof(HealthHandler), "Revive")]
     internal static class ResetAbilitiesOnRevive
     {

@@ -2,7 +2,9 @@ using System;
 
 namespace TelvaTro;
 
-// State for the two merged abilities.
+/// <summary>
+/// Timers and one-shot flags of the void jump and the void dash.
+/// </summary>
 internal sealed class VoidAbilityState
 {
     internal float JumpCooldown { get; private set; }
