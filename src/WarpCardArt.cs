@@ -230,7 +230,7 @@ namespace TelvaTro {
             // Each band spreads vertically by its distance from the middle band and sways
             // sideways, both in proportion to fracture. With fracture 0 the stack sits still and
             // closed.
-            for(int i=0;i<5;i++){float y=-.5f+i*.22f,drift=fracture*(i-2)*.035f;float void_=Mathf.Sin(i*1.9f+t*Cycle)*fracture*.1f;Quad(m,void_,y+drift,.37f,.18f,i%2==0?Purple:Lilac);Segment(m,void_-.18f,y+drift-.065f,void_+.18f,y+drift-.065f,.01f,Ink);}
+            for(int i=0;i<5;i++){float y=-.5f+i*.22f,drift=fracture*(i-2)*.035f;float sway=Mathf.Sin(i*1.9f+t*Cycle)*fracture*.1f;Quad(m,sway,y+drift,.37f,.18f,i%2==0?Purple:Lilac);Segment(m,sway-.18f,y+drift-.065f,sway+.18f,y+drift-.065f,.01f,Ink);}
             Disc(m,0,.55f+fracture*.1f,.185f,.28f,Lilac);Quad(m,0,.42f+fracture*.1f,.37f,.12f,Lilac);
             Polygon(m,new[]{new Vector2(-.18f*aspect,-.63f-fracture*.1f),new Vector2(-.34f*aspect,-.83f-fracture*.16f),new Vector2(0,-.73f-fracture*.1f),new Vector2(.34f*aspect,-.83f-fracture*.16f),new Vector2(.18f*aspect,-.63f-fracture*.1f)},Shade(Purple,.85f));
             Segment(m,-.085f*aspect,-.27f,-.085f*aspect,.37f,.019f,Paper);
@@ -267,8 +267,8 @@ namespace TelvaTro {
             Base(m,new Color(.085f,.035f,.15f));float a=t*Cycle;
             for(int i=0;i<6;i++)Arch(m,0,.38f-i*.06f,.3f+i*.17f,1.6f,.024f,i%2==0?new Color(.26f,.12f,.35f):new Color(.17f,.07f,.25f));
             for(int i=0;i<7;i++){float x=-1.1f+i*.36f;Segment(m,x,-1,x,.9f,.006f,new Color(.26f,.14f,.33f));Diamond(m,x,.8f,.026f,Mathf.PI/4,Shade(Lilac,.7f));}
-            // The crown and the character swap every 5.4 s, half of the 12 s loop. The flashes use
-            // the same times.
+            // The character replaces the crown from 5.4 s to 10.8 s of the 12 s loop. The flashes
+            // use the same times.
             bool black=t>=5.4f&&t<10.8f;
             if(!black){Vector2 center=new Vector2(0,-.08f+.035f*Mathf.Sin(a));Ring(m,center.x,center.y,.76f,.007f,-a,Mathf.PI*1.85f,Lilac);Crown(m,center,.54f,t);for(int i=0;i<3;i++)Star(m,new Vector2(-.65f+i*.64f,.63f+i%2*.14f),.04f,a,Paper);}
             else{Character(m,new Vector2(.06f,-.61f),.56f,Purple,FaceMood.Regal,new Vector2(-.3f,0),.4f,0,0,-.06f,t);Crown(m,new Vector2(.06f,.18f+.01f*Mathf.Sin(a*2)),.27f,t);for(int i=0;i<3;i++)Ring(m,.06f,-.5f,.72f+i*.075f,.004f,a+i*.4f,2.8f,Shade(Lilac,.6f));}
