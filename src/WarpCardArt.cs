@@ -195,17 +195,16 @@ namespace TelvaTro {
                 float x=col*.3f+.04f*Mathf.Sin(a),y=row*.34f+.025f*Mathf.Cos(a);
                 Segment(m,x-.1f,y-.12f,x-.1f,y+.12f,.008f,new Color(.27f,.17f,.34f));Segment(m,x-.1f,y+.12f,x+.11f,y+.12f,.008f,new Color(.27f,.17f,.34f));Segment(m,x+.11f,y+.12f,x+.11f,y-.02f,.008f,new Color(.27f,.17f,.34f));
             }
-            // Switches at 6 s, half of this scene's 12 s loop.
-            bool second=t>=6;float local=second?t-6:t;
+            // Switches at half of this scene's 12 s loop.
+            bool second=t>=Duration*.5f;float local=second?t-Duration*.5f:t;
             Arch(m,.55f,.33f,.27f,.95f,.09f,new Color(.23f,.14f,.3f));Quad(m,.55f,-.1f,.45f,.87f,Ink);
             Character(m,new Vector2(.55f,-.12f),.115f,Purple,FaceMood.Curious,new Vector2(-1,0),3f,Mathf.Sin(t*Cycle*18),0,Mathf.PI,t);
             Arch(m,-.18f,.2f,.58f,1.2f,.12f,Lilac);Quad(m,-.18f,-.33f,.83f,1.05f,Ink);
             float crossing=Ease(local/4.5f),walkerX=second?Mathf.Lerp(-.5f,.1f,crossing):Mathf.Lerp(-.08f,.52f,crossing);
             Character(m,new Vector2(walkerX,-.38f+.03f*Mathf.Sin(t*Cycle*8)),second?.33f:.21f,Purple,FaceMood.Curious,new Vector2(second?1:-1,.1f),second?.1f:3.1f,Mathf.Sin(t*Cycle*18),0,second?-.1f:.08f,t);
             Quad(m,.9f,-.15f,.32f,2.3f,new Color(.29f,.16f,.35f));Segment(m,.73f,-1,.73f,1,.024f,Lilac);
-            // The times 0, 6 and 12 match this scene's 12 s Duration. They must change if that
-            // Duration changes.
-            float flash=Mathf.Max(Bell(t,6,.3f),Mathf.Max(Bell(t,0,.3f),Bell(t,12,.3f)));if(flash>0)Quad(m,-.18f,0,1.85f*Ease(flash),2.1f,Ink);
+            // Wipes at the switch and at both ends of the loop.
+            float flash=Mathf.Max(Bell(t,Duration*.5f,.3f),Mathf.Max(Bell(t,0,.3f),Bell(t,Duration,.3f)));if(flash>0)Quad(m,-.18f,0,1.85f*Ease(flash),2.1f,Ink);
         }
         private void Reticle(VertexHelper m,Vector2 p,float r,float t,Color c){Ring(m,p.x,p.y,r,.009f,t*Cycle,Mathf.PI*1.75f,c);Ring(m,p.x,p.y,r*.86f,.004f,-t*Cycle*2,Mathf.PI*1.6f,c);for(int i=0;i<4;i++){float a=i*Mathf.PI/2;Vector2 from=Local(p,Mathf.Cos(a)*r*.9f,Mathf.Sin(a)*r*.9f),to=Local(p,Mathf.Cos(a)*r*1.12f,Mathf.Sin(a)*r*1.12f);Segment(m,from.x,from.y,to.x,to.y,.012f,c);}}
         private void Skull(VertexHelper m,Vector2 p,float r,Color c){Disc(m,p.x,p.y+r*.18f,r*.66f,r*.62f,c);Quad(m,p.x,p.y-r*.27f,r*.83f*aspect,r*.65f,c);Disc(m,p.x-r*.24f*aspect,p.y+r*.17f,r*.15f,r*.18f,Ink);Disc(m,p.x+r*.24f*aspect,p.y+r*.17f,r*.15f,r*.18f,Ink);Diamond(m,p.x,p.y-r*.1f,r*.1f,0,Ink);for(int i=-1;i<=1;i++)Quad(m,p.x+i*r*.2f*aspect,p.y-r*.52f,r*.07f*aspect,r*.21f,Ink);}
